@@ -49,7 +49,7 @@ namespace System.Data.OleDb
 
         public void Dispose()
         {
-            if (Sqlite != null) Sqlite.Dispose();
+            Sqlite.Dispose();
         }
     }
 
