@@ -90,13 +90,13 @@ namespace WifiSync
                 if (key == null)
                 {
                     key = arg;
-                    // A bare value with no key before it makes the whole parse fail. An empty
-                    // argument throws here.
-                    if(key[0] != '/') return null;
+                    // A bare value with no key before it, an empty one included, makes the whole
+                    // parse fail.
+                    if(key.Length == 0 || key[0] != '/') return null;
                     continue;
                 }
 
-                if (arg[0] == '/')
+                if (arg.Length > 0 && arg[0] == '/')
                 {
                     dic[key] = "";
                     key = arg;

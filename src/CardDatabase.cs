@@ -1062,9 +1062,15 @@ namespace WifiSync
                 }
                 sync.LastModified = DateTime.Now;
 
-                OleDbTransaction transaction = db.BeginTransaction();
-                UpdateSync(transaction, id, sync);
-                transaction.Commit();
+                using(OleDbTransaction transaction = db.BeginTransaction()){
+                    try{
+                        UpdateSync(transaction, id, sync);
+                        transaction.Commit();
+                    }catch(Exception){
+                        transaction.Rollback();
+                        throw;
+                    }
+                }
             }
         }
 
