@@ -488,7 +488,7 @@ namespace WifiSync
             };
 
             // These tables are listed in FROM and joined only through the RecNo conditions below.
-            string[] discards = new string[]{
+            string[] tables = new string[]{
                     CardTable,
                     VisitTable,
                     CardSyncTable
@@ -498,7 +498,7 @@ namespace WifiSync
             buf.Append("SELECT ");
             buf.Append(MakeCSV(mainItems, true));
             buf.Append(" FROM ");
-            buf.Append(MakeCSV(discards, false));
+            buf.Append(MakeCSV(tables, false));
             buf.Append(" WHERE ");
             buf.AppendFormat("CardTable.RecNo={0} ", id);
             buf.AppendFormat("AND CardSyncTable.RecNo={0} ", id);
@@ -711,7 +711,7 @@ namespace WifiSync
                 ImageCompress
             };
 
-            string[] discards = new string[]{
+            string[] tables = new string[]{
                     CardTable,
                     VisitTable
             };
@@ -720,7 +720,7 @@ namespace WifiSync
             buf.Append("SELECT ");
             buf.Append(MakeCSV(mainItems, true));
             buf.Append(" FROM ");
-            buf.Append(MakeCSV(discards, false));
+            buf.Append(MakeCSV(tables, false));
             buf.Append(" WHERE ");
             buf.AppendFormat("CardTable.RecNo={0} ", id);
             buf.AppendFormat("AND VisitTable.RecNo={0} ", id);
