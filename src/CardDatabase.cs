@@ -1573,7 +1573,6 @@ namespace WifiSync
         {
             StringBuilder buf = new StringBuilder();
             for (int i = 0; i < items.Length; i++){
-                string s = items[i];
                 if(parensis) buf.Append("[");
                 buf.Append(items[i]);
                 if(parensis) buf.Append("]");
