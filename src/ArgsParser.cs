@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace WifiSync
 {
     /// <summary>
-	/// ArguentParser
+	/// Argument parser
 	/// </summary>
 	public class ArgsParser
 	{
